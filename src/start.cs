@@ -59,12 +59,11 @@ namespace NetAppUtils
             try
             {
                 localFile.Load(path);
-                foreach (XmlNode ChildNode in localFile.DocumentElement.ChildNodes)
+                foreach (XmlElement counter in localFile.DocumentElement.ChildNodes)
                 {
-                    var xmlNode = (XmlElement) ChildNode;
-                    if (xmlNode.HasAttribute(key))
+                    if (counter.HasAttribute(key))
                     {
-                        xmlNode.SetAttribute(key, value);
+                        counter.SetAttribute(key, value);
                         break;
                     }
                 }
@@ -79,16 +78,16 @@ namespace NetAppUtils
         public T GetCounter<T>(string key)
         {
             localFile.Load(path);
-            XmlElement ChildNode=null;
+            XmlElement counter=null;
             foreach (XmlNode childNode in localFile.DocumentElement.ChildNodes)
             {
-                ChildNode = (XmlElement) childNode;
-                if (ChildNode.HasAttribute(key))
+                counter = (XmlElement) childNode;
+                if (counter.HasAttribute(key))
                 {
                     break;
                 }
             }
-            return Utils.Convert<T>(ChildNode.GetAttribute(key), "convert " + key);
+            return Utils.Convert<T>(counter.GetAttribute(key), "convert " + key);
         }
 
         public void CreateFile()
@@ -112,10 +111,9 @@ namespace NetAppUtils
             try
             {
                 localFile.Load(path);
-                foreach (XmlNode ChildNode in localFile.DocumentElement.ChildNodes)
+                foreach (XmlElement counter in localFile.DocumentElement.ChildNodes)
                 {
-                    var xmlNode = (XmlElement) ChildNode;
-                    if (xmlNode.HasAttribute(key))
+                    if (counter.HasAttribute(key))
                         return true;
                 }
                 return false;
