@@ -157,8 +157,7 @@ namespace NetAppUtils
         {
             if (Directory.Exists(path) && File.Exists(path + fileName + ".xml"))
             {
-                var UsedFile = new SensorSetting(path, fileName);
-                return UsedFile;
+                return new SensorSetting(path, fileName);
             }
             try
             {
